@@ -175,16 +175,16 @@ public static class StorySearch
         {
             return 999; // Words must be a minimum length before we can count errors
         }
-        var distances = new int[lengthA, lengthB];
-        for (int i = 0; i < lengthA; i++)
+        var distances = new int[lengthA + 1, lengthB + 1];
+        for (int i = 0; i <= lengthA; i++)
             distances[i, 0] = i;
-        for (int j = 0; j < lengthB; j++)
+        for (int j = 0; j <= lengthB; j++)
             distances[0, j] = j;
 
-        for (int i = 1; i < lengthA; i++)
+        for (int i = 1; i <= lengthA; i++)
         {
             char ca = a[i - 1];
-            for (int j = 1; j < lengthB; j++)
+            for (int j = 1; j <= lengthB; j++)
             {
                 char cs = b[j - 1];
                 int cost = ca == cs ? 0 : 1;
@@ -217,6 +217,6 @@ public static class StorySearch
             }
         }
 
-        return distances[lengthA - 1, lengthB - 1];
+        return distances[lengthA, lengthB];
     }
 }
