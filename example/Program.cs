@@ -23,7 +23,7 @@ for (string line; (line = Console.ReadLine()) != null;)
 
 public static class Host
 {
-    public const string Usage = "usage: search QUERY | say NAME: TEXT | clear | key M | bus ACTION BUS | event EVENT | param NAME VALUE"
+    public const string Usage = "usage: search QUERY | say [NAME: ]TEXT | clear | key M | bus ACTION BUS | event EVENT | param NAME VALUE"
         + " | oneshot EVENT | sfx | go tunnel|hallway|apartment | fetch | gizmos | snippets FILE QUERY | knots FILE";
 
     static Flowchart flowchart;
@@ -151,11 +151,12 @@ public static class Host
                 foreach (Transform row in results) Console.WriteLine($"{Tmp(row, 0)} | {Tmp(row, 1)}");
                 break;
             case "say":
+                // Without "NAME: " the Say has no character, as narration has.
                 string[] said = rest.Split(": ", 2);
-                Character speaker = characters.Find(c => c.NameText == said[0]);
-                if (said.Length < 2 || speaker == null) goto default;
-                messages.typingBoxText.text = said[1];
-                Run(Set(Set(Command<Say>(), "character", speaker), "storyText", said[1]));
+                Character speaker = said.Length < 2 ? null : characters.Find(c => c.NameText == said[0]);
+                if (said.Length == 2 && speaker == null) goto default;
+                messages.typingBoxText.text = said[^1];
+                Run(Set(Set(Command<Say>(), "character", speaker), "storyText", said[^1]));
                 PrintHistory();
                 Console.WriteLine($"typing box: \"{messages.typingBoxText.text}\"");
                 break;

@@ -68,8 +68,8 @@ public class MessageManager : MonoBehaviour
         // Removes every {…} tag. The match is non-greedy, so "Wait{w=1} here {b}" becomes "Wait
         // here ".
         currText = ParseOutHyper(((Say)command).GetStandardText());
-        // The Say must have a character set. Its display name selects the bubble prefab.
-        currCharacterName = ((Say)command)._Character.NameText;
+        // The character's display name selects the bubble prefab. A Say without one, such as narration, is not shown.
+        currCharacterName = ((Say)command)._Character != null ? ((Say)command)._Character.NameText : "noCharacter";
 
         CopyToHistory();
         // The typing box is emptied only after the line is in the history.

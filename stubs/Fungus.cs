@@ -62,7 +62,7 @@ namespace Fungus
 
         public override void OnEnter()
         {
-            Debug.Log($"Say: {character.NameText}: {storyText}");
+            Debug.Log($"Say: {character?.NameText}: {storyText}");
             Continue();
         }
     }

@@ -92,6 +92,8 @@ public class JobTests
         Assert.Contains("Bad character name", lines[1]);
         Assert.Equal(new[] { "history:", "typing box: \"\"" }, lines[3..5]);
         Assert.Equal(new[] { "history:", "  AmariBubble(Clone): Hello?", "typing box: \"\"", "history:" }, lines[^4..]);
+        // Narration has no character: it is not shown, and the typing box is still emptied.
+        Assert.Equal(new[] { "history:", "typing box: \"\"" }, Run("say Rain again.")[^2..]);
     }
 
     [Fact]
