@@ -17,6 +17,7 @@ public class FMODPlayEventFungus : Command
         eventInstance = FMODUnity.RuntimeManager.CreateInstance(eventName);
         // Continue runs at once, so the block does not wait for the event to end.
         eventInstance.start();
+        eventInstance.release();
         Continue();
     }
 }

@@ -14,5 +14,6 @@ public class PlayFMODEvent : MonoBehaviour
         {
             eventInstance.start();
         } 
+        eventInstance.release();
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for the FMOD Studio API (FMOD.Studio) and its Unity integration (FMODUnity): only what
 // src/ calls. There is no sound: each call prints what changed. One Bus is kept a path, and every
-// event instance created is kept so that a bus can stop the playing ones.
+// event instance is kept until it is released and stopped, so that a bus can stop the playing ones.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -24,6 +24,7 @@ namespace FMOD.Studio
         {
             EventInstance[] playing = FMODUnity.RuntimeManager.instances.Where(e => e.state == PLAYBACK_STATE.PLAYING).ToArray();
             foreach (EventInstance e in playing) e.state = PLAYBACK_STATE.STOPPED;
+            FMODUnity.RuntimeManager.instances.RemoveAll(e => e.released);
             Console.WriteLine($"FMOD: {path} stopped {playing.Length} playing events");
         }
     }
@@ -33,6 +34,7 @@ namespace FMOD.Studio
         internal string path;
         internal int number;
         internal PLAYBACK_STATE state = PLAYBACK_STATE.STOPPED;
+        internal bool released;
 
         public void start()
         {
@@ -41,6 +43,13 @@ namespace FMOD.Studio
         }
 
         public void getPlaybackState(out PLAYBACK_STATE state) => state = this.state;
+
+        // A released instance plays on and is freed once it stops.
+        public void release()
+        {
+            released = true;
+            if (state == PLAYBACK_STATE.STOPPED) FMODUnity.RuntimeManager.instances.Remove(this);
+        }
     }
 }
 
@@ -53,13 +62,14 @@ namespace FMODUnity
     {
         static readonly Dictionary<string, Bus> buses = new Dictionary<string, Bus>();
         internal static readonly List<EventInstance> instances = new List<EventInstance>();
+        static int created;
 
         public static Bus GetBus(string path) =>
             buses.TryGetValue(path, out Bus bus) ? bus : buses[path] = new Bus { path = path };
 
         public static EventInstance CreateInstance(string path)
         {
-            var instance = new EventInstance { path = path, number = instances.Count + 1 };
+            var instance = new EventInstance { path = path, number = ++created };
             instances.Add(instance);
             return instance;
         }
