@@ -12,8 +12,8 @@ public class FMODBusActionFungus : Command
     public string eventAction;
     private FMOD.Studio.Bus bus;
     /// <summary>
-    /// Static, so every instance of this command shares one pause state. "Pause" and "Resume" both
-    /// flip it.
+    /// Static, so every instance of this command shares one pause state. "Pause" sets it and
+    /// "Resume" clears it.
     /// </summary>
     static bool isPaused = false;
 
@@ -25,7 +25,7 @@ public class FMODBusActionFungus : Command
             bus.stopAllEvents(FMOD.Studio.STOP_MODE.ALLOWFADEOUT);
         } 
         else if (eventAction == "Pause" || eventAction == "Resume") {
-            isPaused = !isPaused;
+            isPaused = eventAction == "Pause";
             bus.setPaused(isPaused);
         }
         Continue();
