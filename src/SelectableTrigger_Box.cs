@@ -29,7 +29,7 @@ public class SelectableTrigger_Box : MonoBehaviour
         Convolve = Vector3.Scale(ObjectSize, ObjectColliderSize);
         
         Gizmos.color = ColliderColour;
-        Gizmos.DrawWireCube(transform.position, Convolve);
+        Gizmos.DrawWireCube(transform.position + Vector3.Scale(ObjectSize, ObjectColliderCenter), Convolve);
         
     } 
 }

@@ -23,7 +23,7 @@ public class SelectableTrigger_Sphere : MonoBehaviour
         
         Gizmos.color = ColliderColour;
         // Only the x scale is used. An x scale of 2 with radius 0.5 draws radius 1.
-        Gizmos.DrawWireSphere(transform.position, ObjectSize * ObjectColliderSize);
+        Gizmos.DrawWireSphere(transform.position + ObjectColliderCenter * ObjectSize, ObjectSize * ObjectColliderSize);
         
     } 
 }
