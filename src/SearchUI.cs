@@ -42,11 +42,11 @@ public class SearchUI : MonoBehaviour
             for (int i = 0; i < Mathf.Min(results.Length, maxSearchResults); ++i) {
                 // Jump to the snippet's knot; its first line becomes the title.
                 story.ChoosePathString(results[i].snippet.knotID);
-                string newLine1 = story.Continue();
+                string title = story.Continue();
                 // Reads the rest of the knot as the row's body. Each jump moves the one shared
                 // story state.
-                string newLine2 = story.ContinueMaximally();
-                AddResult(newLine1, newLine2);
+                string body = story.ContinueMaximally();
+                AddResult(title, body);
             }
             // At most maxSearchResults rows are shown, plus a notice when more matched.
             if (results.Length > maxSearchResults) {

@@ -11,7 +11,7 @@ public class SelectableTrigger_Box : MonoBehaviour
     private Vector3 ObjectColliderSize;
     private float ObjectColliderHeight;
     private Vector3 ObjectColliderCenter;
-    private Vector3 Convolve;
+    private Vector3 ScaledColliderSize;
 
     // Can be set in the editor to display a different color!
     public Color ColliderColour;
@@ -26,10 +26,10 @@ public class SelectableTrigger_Box : MonoBehaviour
         ObjectColliderCenter = Box.center;
 
         // Multiplied per axis. Scale (2,1,1) with size (1,3,1) draws a (2,3,1) box.
-        Convolve = Vector3.Scale(ObjectSize, ObjectColliderSize);
+        ScaledColliderSize = Vector3.Scale(ObjectSize, ObjectColliderSize);
         
         Gizmos.color = ColliderColour;
-        Gizmos.DrawWireCube(transform.position + Vector3.Scale(ObjectSize, ObjectColliderCenter), Convolve);
+        Gizmos.DrawWireCube(transform.position + Vector3.Scale(ObjectSize, ObjectColliderCenter), ScaledColliderSize);
         
     } 
 }

@@ -118,10 +118,10 @@ public static class StorySearch
         if (tags == null) return 0;
         for (int i = 0; i < tags.Length; ++i) {
             string tag = tags[i];
-            string[] blah = Split(tag);
-            for (int j = 0; j < blah.Length; ++j)
+            string[] tagWords = Split(tag);
+            for (int j = 0; j < tagWords.Length; ++j)
             {
-                int distance = LevenshteinDistance(word, blah[j]);
+                int distance = LevenshteinDistance(word, tagWords[j]);
                 if (distance <= kMaxLevenshteinDistance) {
                     // With the maximum at 1, an exact word scores 2 and a one-edit word scores 1.
                     return kMaxLevenshteinDistance - distance + 1; // Test. score closer words higher.
