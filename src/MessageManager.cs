@@ -124,8 +124,7 @@ public class MessageManager : MonoBehaviour
 
             if(child.gameObject.name == "MessageText"){
                 
-                GameObject textObj = child.gameObject;
-                textObj.GetComponent<UnityEngine.UI.Text>().text = currText;
+                child.GetComponent<UnityEngine.UI.Text>().text = currText;
                 break;
 
             }

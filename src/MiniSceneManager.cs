@@ -16,8 +16,7 @@ public class MiniSceneManager : MonoBehaviour
         // SoundScene is never added to the list, so UnloadAdditiveScenes leaves it loaded.
         SceneManager.LoadScene("SoundScene",LoadSceneMode.Additive);
         //Sets the FungusScene to the Active Scene so we can have the games UI reliably in every scene
-        IEnumerator coroutine5 = SetActiveWhenLoaded(SceneManager.GetSceneByName("FungusScene"));
-        StartCoroutine(coroutine5);
+        StartCoroutine(SetActiveWhenLoaded(SceneManager.GetSceneByName("FungusScene")));
     }
 
     //Each of these methods loads the scenes for a scene transition while unloading the others 
@@ -30,8 +29,7 @@ public class MiniSceneManager : MonoBehaviour
         SceneManager.LoadSceneAsync("Tunnel",LoadSceneMode.Additive);
         //At each scene we add the loaded scene to a list that we then can use to unload those scenes at each transition
         _additiveScenes.Add(SceneManager.GetSceneByName("Tunnel"));
-        IEnumerator coroutine4 = SetActiveWhenLoaded(SceneManager.GetSceneByName("FungusScene"));
-        StartCoroutine(coroutine4);
+        StartCoroutine(SetActiveWhenLoaded(SceneManager.GetSceneByName("FungusScene")));
     }
 
     public void LoadHallway()
@@ -39,8 +37,7 @@ public class MiniSceneManager : MonoBehaviour
         UnloadAdditiveScenes();
         SceneManager.LoadScene("Corridor (TJ)",LoadSceneMode.Additive);
         _additiveScenes.Add(SceneManager.GetSceneByName("Corridor (TJ)"));
-        IEnumerator coroutine3 = SetActiveWhenLoaded(SceneManager.GetSceneByName("FungusScene"));
-        StartCoroutine(coroutine3);
+        StartCoroutine(SetActiveWhenLoaded(SceneManager.GetSceneByName("FungusScene")));
     }
 
     public void LoadApartment()
@@ -48,8 +45,7 @@ public class MiniSceneManager : MonoBehaviour
         UnloadAdditiveScenes();
         SceneManager.LoadScene("ZenLoApt_Blockout_V3",LoadSceneMode.Additive);
         _additiveScenes.Add(SceneManager.GetSceneByName("ZenLoApt_Blockout_V3"));
-        IEnumerator coroutine2 = SetActiveWhenLoaded(SceneManager.GetSceneByName("FungusScene"));
-        StartCoroutine(coroutine2);
+        StartCoroutine(SetActiveWhenLoaded(SceneManager.GetSceneByName("FungusScene")));
     }
 
     //Cycles through the list of added instances and unloads them, usually called before each load Scene call
