@@ -63,7 +63,7 @@ public class SearchUI : MonoBehaviour
     /// TextMeshProUGUI.
     /// </summary>
     void AddResult(string title, string text) {
-        GameObject resultObject = Instantiate(resultPrefab) as GameObject;
+        GameObject resultObject = Instantiate(resultPrefab);
         GameObject titleObject = resultObject.transform.GetChild(0).gameObject;
         GameObject textObject = resultObject.transform.GetChild(1).gameObject;
         TextMeshProUGUI titleText = titleObject.GetComponent<TextMeshProUGUI>();

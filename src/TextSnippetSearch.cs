@@ -63,7 +63,7 @@ public static class TextSnippetSearch
 
         List<string> knots = story.GetAllKnots();
         foreach (string knot in knots) {
-            UnityEngine.Debug.Log(knot);
+            Debug.Log(knot);
         }
 
         string nextLine = story.ContinueMaximally();
@@ -163,7 +163,7 @@ public static class TextSnippetSearch
     // Any words in `highlightWords` will be highlighted
     private static string HighlightBody(HashSet<WordMatch> highlightWords, string body)
     {
-        string result = (string)body.Clone();
+        string result = body;
         foreach (WordMatch w in highlightWords)
         {
             // Exact matches get the first colour and near matches the lighter second one.
@@ -225,7 +225,7 @@ public static class TextSnippetSearch
         {
             // Priority is added once for each query word that scored, so a two-word hit gains it
             // twice.
-            wordScore += (float)snippet.priority;
+            wordScore += snippet.priority;
         }
         return wordScore;
     }
