@@ -195,8 +195,7 @@ public static class TextSnippetSearch
             {
                 wordScore += kTagScore * ((kMaxLevenshteinDistance - distance) * kLevenshteinDistanceScoreMultiplier);
             }
-            // The highlight cut-off is a literal 2, separate from the scoring threshold.
-            if (distance < 2) {
+            if (distance < kMaxLevenshteinDistance) {
                 matchedTerms.Add(new WordMatch() {
                     query=word,
                     word=snippet.tags[i],
@@ -212,7 +211,7 @@ public static class TextSnippetSearch
                 wordScore += kWordScore * ((kMaxLevenshteinDistance - distance) * kLevenshteinDistanceScoreMultiplier);
             }
 
-            if (distance < 2) {
+            if (distance < kMaxLevenshteinDistance) {
                 matchedTerms.Add(new WordMatch() {
                     query=word,
                     word=snippet.bodyWords[i],
